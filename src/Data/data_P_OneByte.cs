@@ -30,12 +30,9 @@ namespace TorsaRen.Data
 
         public string ValueText { get { return Value.ToString(); } }
 
-        /// <summary>
-        /// Default is not copied, so the clone has Default 0.
-        /// </summary>
         public object Clone()
         {
-            return new data_P_OneByte() { Value = this.Value };
+            return new data_P_OneByte() { Value = this.Value, Default = this.Default };
         }
     }
 }
