@@ -18,7 +18,7 @@ namespace TorsaRen.Example
         }
 
         /// <summary>
-        /// Runs the posted events until Done gives true; false when Ms milliseconds pass first.
+        /// Runs the posted events until Done gives true, checked at least every 50 ms; false when Ms milliseconds pass first.
         /// </summary>
         public bool Pump(Func<bool> Done, int Ms)
         {
@@ -28,7 +28,7 @@ namespace TorsaRen.Example
                 int left = (int)(end - DateTime.Now).TotalMilliseconds;
                 Action action;
                 if (left <= 0) return false;
-                if (Kolejka.TryTake(out action, left)) action();
+                if (Kolejka.TryTake(out action, Math.Min(left, 50))) action();
             }
             return true;
         }

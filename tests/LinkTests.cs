@@ -24,6 +24,7 @@ namespace TorsaRen.Tests
             Assert.Equal(1, connected);
             Assert.Equal(1, d.Statistics.FramesSend);
             Assert.Equal(1, d.Statistics.FramesRcv);
+            Assert.True(dev.Ui.Pump(() => d.Statistics.TxSpeed > 0 && d.Statistics.RxSpeed > 0, 1500), "no transfer speed");
         }
 
         [Fact]
