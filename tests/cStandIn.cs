@@ -108,7 +108,6 @@ namespace TorsaRen.Tests
                 Link.Disconnect();
                 Link.Dispose();
             }
-            Signal("CONT");
             Device.Kill();
             if (Socat != null) Socat.Kill();
             Directory.Delete(Dir, true);
