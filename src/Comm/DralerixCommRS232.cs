@@ -38,9 +38,10 @@ namespace TorsaRen.Comm
 
         public override byte[] GetRxBuffor()
         {
-            if (Port.IsOpen && Port.BytesToRead > 0)
+            int count = Port.IsOpen ? Port.BytesToRead : 0;
+            if (count > 0)
             {
-                byte[] data = new byte[Port.BytesToRead];
+                byte[] data = new byte[count];
                 int n = Port.Read(data, 0, data.Length);
                 if (n < data.Length) System.Array.Resize(ref data, n);
                 RxAdd(data);
