@@ -36,6 +36,8 @@ namespace TorsaRen
         private DateTime _ReconnectDelay = DateTime.Now;
         private bool WrongHTTPUserPassword;
         private SynchronizationContext syncContext;
+        private object WorkLock = new object();
+        private volatile bool _Reconnect;
 
         public Dralerix()
         {
@@ -89,23 +91,29 @@ namespace TorsaRen
 
         #region Programowanie sterownika
         /// <summary>
-        /// The queue is emptied and the Send methods stop queuing while a flash is running; sending
-        /// resumes only after the flash ends in Ready or ErrorBreak.
+        /// The queue is emptied, a command still awaiting its reply completes as ErrorTimeOut, and the
+        /// Send methods stop queuing while a flash is running; sending resumes only after the flash
+        /// ends in Ready or ErrorBreak.
         /// </summary>
         public void Flash(cFlash.cFlashFile FF)
         {
-            if (CommInterface != null)
+            lock (WorkLock)
             {
-                _TimeOutC = 1;
-                _CommandList.Clear();
-                _Flash = new cFlash(CommInterface, FF);
-                _Flash.ChangeState += new cFlash.ChangeStateDelegate(_Flash_ChangeState);
-                // The first flash tick is held back 200 ms after entering flash mode.
-                dtFlashWait = DateTime.Now.AddMilliseconds(200);
-                PostCallback(EnterFlashMode, EventArgs.Empty);
-                return;
+                if (CommInterface != null)
+                {
+                    _TimeOutC = 1;
+                    _CommandList.Clear();
+                    EndCurrentCmd();
+                    AllowSend = true;
+                    _Flash = new cFlash(CommInterface, FF);
+                    _Flash.ChangeState += new cFlash.ChangeStateDelegate(_Flash_ChangeState);
+                    // The first flash tick is held back 200 ms after entering flash mode.
+                    dtFlashWait = DateTime.Now.AddMilliseconds(200);
+                    PostCallback(EnterFlashMode, EventArgs.Empty);
+                    return;
+                }
+                _LogAdd(eLogType.Error, "Brak interfejsu komunikacyjnego !");
             }
-            _LogAdd(eLogType.Error, "Brak interfejsu komunikacyjnego !");
         }
 
         public void FlashExit()
@@ -128,151 +136,156 @@ namespace TorsaRen
         {
             while (thWork)
             {
-                // Reconnects at most once every 5 seconds, and only after Connect has built an
-                // interface at least once.
-                if (CommInterface != null && !CommInterface.IsConnected && _ReconnectDelay.AddSeconds(5) < DateTime.Now)
+                // Connect, Disconnect and Flash, called from the UI thread, wait for the end of a pass.
+                lock (WorkLock)
                 {
-                    _ReconnectDelay = DateTime.Now;
-                    _LogAdd(eLogType.Warring, "Reconnect (5 sec)");
-                    Disconnect();
-                    Thread.Sleep(100);
-                    Connect();
-                }
-
-                if (_Flash != null && dtFlashWait < DateTime.Now)
-                {
-                    _Flash.Tick();
-                    if (_Flash.State == cFlash.eState.Ready || _Flash.State == cFlash.eState.ErrorBreak)
+                    // Reconnects at most once every 5 seconds, only after Connect has built an
+                    // interface at least once, and not after the user's Disconnect.
+                    if (_Reconnect && CommInterface != null && !CommInterface.IsConnected && _ReconnectDelay.AddSeconds(5) < DateTime.Now)
                     {
-                        _Flash.ChangeState -= new cFlash.ChangeStateDelegate(_Flash_ChangeState);
-                        _Flash = null;
-                        // After flashing the device is treated as disconnected, so its version is
-                        // read again and Connected fires on the next valid reply.
-                        _Connect = false;
-                        PostCallback(ExitFlashMode, EventArgs.Empty);
+                        _ReconnectDelay = DateTime.Now;
+                        _LogAdd(eLogType.Warring, "Reconnect (5 sec)");
+                        Disconnect();
+                        Thread.Sleep(100);
+                        Connect();
                     }
-                }
 
-                if (CommInterface != null && CommInterface.IsConnected)
-                {
-                    // AllowSend is true while no reply is awaited; it goes false after a send and
-                    // back to true on a reply, a NAK or a timeout.
-                    if (AllowSend)
+                    if (_Flash != null && dtFlashWait < DateTime.Now)
                     {
-                        if (_CurrentCmd == null && _CommandList.Count > 0) _CurrentCmd = _CommandList.GetFirstAndRemove();
-
-                        if (_CurrentCmd != null)
+                        _Flash.Tick();
+                        if (_Flash.State == cFlash.eState.Ready || _Flash.State == cFlash.eState.ErrorBreak)
                         {
-                            try
-                            {
-                                // Stale receive data is cleared first so the reply is not mixed
-                                // with bytes left from an earlier frame.
-                                CommInterface.BufforClear();
-                                CommInterface.SetNumberOfWaitingFrames = _CommandList.Count;
-                                CommInterface.Send(_CurrentCmd.BuildSendFrame().BuildSendData());
-                                _LogAdd(eLogType.DataSend, "CmdCount: " + _CommandList.Count.ToString());
-                                _LogAdd(eLogType.DataSend, "SND: " + BitConverter.ToString(_CurrentCmd.BuildSendFrame().BuildSendData()));
-                                // If Send throws, AllowSend stays true and the same command is
-                                // retried on the next pass.
-                                AllowSend = false;
-                                dtTimeOut = DateTime.Now;
-                            }
-                            catch (Exception ex)
-                            {
-                                _LogAdd(eLogType.Error, "Błąd podczas wysyłania: " + ex.ToString());
-                            }
+                            _Flash.ChangeState -= new cFlash.ChangeStateDelegate(_Flash_ChangeState);
+                            _Flash = null;
+                            // After flashing the device is treated as disconnected, so its version is
+                            // read again and Connected fires on the next valid reply.
+                            _Connect = false;
+                            PostCallback(ExitFlashMode, EventArgs.Empty);
                         }
                     }
-                    else
+
+                    if (CommInterface != null && CommInterface.IsConnected)
                     {
-                        cFrame rxFrame;
-                        cFrame.eFrameCheckStatus frameStatus = cFrame.DecodeData(CommInterface.GetRxBuffor(), out rxFrame);
-                        // The login error lasts only until the next decoded frame, and
-                        // ConnectionStatus reports it only during that time.
-                        WrongHTTPUserPassword = false;
-
-                        switch (frameStatus)
+                        // AllowSend is true while no reply is awaited; it goes false after a send and
+                        // back to true on a reply, a NAK or a timeout.
+                        if (AllowSend)
                         {
-                            case cFrame.eFrameCheckStatus.Error_WrongUserPassword:
-                                WrongHTTPUserPassword = true;
-                                Disconnect();
-                                break;
+                            if (_CurrentCmd == null && _CommandList.Count > 0) _CurrentCmd = _CommandList.GetFirstAndRemove();
 
-                            case cFrame.eFrameCheckStatus.Ok:
-                                // Only a valid reply or a NAK marks the device as connected; an
-                                // open port alone does not.
-                                _Connect = true;
-                                _TimeOutC = 0;
-                                _LogAdd(eLogType.DataRcv, "RCV: " + BitConverter.ToString(CommInterface.GetRxBuffor()));
+                            if (_CurrentCmd != null)
+                            {
                                 try
                                 {
-                                    // A parse failure still completes the command, with status
-                                    // ErrorParse, so the queue keeps moving.
-                                    _CurrentCmd.ParseRxFrame(rxFrame);
-                                    _CurrentCmd.Status = eCommandStatus.Ok;
+                                    // Stale receive data is cleared first so the reply is not mixed
+                                    // with bytes left from an earlier frame.
+                                    CommInterface.BufforClear();
+                                    CommInterface.SetNumberOfWaitingFrames = _CommandList.Count;
+                                    CommInterface.Send(_CurrentCmd.BuildSendFrame().BuildSendData());
+                                    _LogAdd(eLogType.DataSend, "CmdCount: " + _CommandList.Count.ToString());
+                                    _LogAdd(eLogType.DataSend, "SND: " + BitConverter.ToString(_CurrentCmd.BuildSendFrame().BuildSendData()));
+                                    // If Send throws, AllowSend stays true and the same command is
+                                    // retried on the next pass.
+                                    AllowSend = false;
+                                    dtTimeOut = DateTime.Now;
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
-                                    _CurrentCmd.Status = eCommandStatus.ErrorParse;
+                                    _LogAdd(eLogType.Error, "Błąd podczas wysyłania: " + ex.ToString());
                                 }
-                                _CommandCompleted(_CurrentCmd);
-                                _CurrentCmd = null;
-                                AllowSend = true;
-                                break;
-
-                            case cFrame.eFrameCheckStatus.Error_NAK:
-                                _Connect = true;
-                                _TimeOutC = 0;
-                                _LogAdd(eLogType.DataRcv, "RCV: " + BitConverter.ToString(CommInterface.GetRxBuffor()));
-                                _LogAdd(eLogType.Error, "NAK");
-                                for (int i = 0; i < rxFrame.NAK_Errors.Count; i++)
-                                {
-                                    _LogAdd(eLogType.Error, "NAK " + i.ToString() + ". " + rxFrame.NAK_Errors[i].ToString());
-                                }
-                                _CurrentCmd.NAKError = rxFrame.NAK_Errors;
-                                _CurrentCmd.RcvData = null;
-                                _CurrentCmd.Status = eCommandStatus.ErrorNAK;
-                                _CommandCompleted(_CurrentCmd);
-                                _CurrentCmd = null;
-                                AllowSend = true;
-                                break;
-
-                            default:
-                                // The wait grows with each missed reply: the default timeout plus
-                                // 500 ms for each timeout counted so far, plus the command's own
-                                // timeout. For example, with a default of 1000, a count of 1 and a
-                                // command timeout of 200 the wait is 1700 ms.
-                                int timeOut = CommInterface.DefaultTimeOut + 500 * _TimeOutC;
-                                if (_CurrentCmd != null) timeOut += _CurrentCmd.TimeOut;
-
-                                if ((DateTime.Now - dtTimeOut).TotalMilliseconds > timeOut)
-                                {
-                                    _TimeOutC++;
-                                    // The third timeout in a row drops the current command and
-                                    // marks the link lost. Earlier timeouts only re-enable
-                                    // sending, so the same command is sent again.
-                                    if (_TimeOutC >= 3)
-                                    {
-                                        EndCurrentCmd();
-                                        _Connect = false;
-                                        _TimeOutC = 0;
-                                    }
-                                    else
-                                    {
-                                        _LogAdd(eLogType.Warring, "TimeOut [" + _TimeOutC + "]!, FrameStatus: " + frameStatus.ToString() + ", Frame: " + BitConverter.ToString(CommInterface.GetRxBuffor()));
-                                    }
-                                    AllowSend = true;
-                                }
-                                break;
+                            }
                         }
-                    }
+                        else
+                        {
+                            cFrame rxFrame;
+                            cFrame.eFrameCheckStatus frameStatus = cFrame.DecodeData(CommInterface.GetRxBuffor(), out rxFrame);
+                            // The login error lasts only until the next decoded frame, and
+                            // ConnectionStatus reports it only during that time.
+                            WrongHTTPUserPassword = false;
 
-                    // Transfer speed is recalculated about once a second, and only while the
-                    // interface is connected.
-                    if (dtTime.AddSeconds(1) < DateTime.Now)
-                    {
-                        dtTime = DateTime.Now;
-                        Statistics.Calc();
+                            switch (frameStatus)
+                            {
+                                case cFrame.eFrameCheckStatus.Error_WrongUserPassword:
+                                    WrongHTTPUserPassword = true;
+                                    Disconnect();
+                                    _Reconnect = true;
+                                    break;
+
+                                case cFrame.eFrameCheckStatus.Ok:
+                                    // Only a valid reply or a NAK marks the device as connected; an
+                                    // open port alone does not.
+                                    _Connect = true;
+                                    _TimeOutC = 0;
+                                    _LogAdd(eLogType.DataRcv, "RCV: " + BitConverter.ToString(CommInterface.GetRxBuffor()));
+                                    try
+                                    {
+                                        // A parse failure still completes the command, with status
+                                        // ErrorParse, so the queue keeps moving.
+                                        _CurrentCmd.ParseRxFrame(rxFrame);
+                                        _CurrentCmd.Status = eCommandStatus.Ok;
+                                    }
+                                    catch
+                                    {
+                                        _CurrentCmd.Status = eCommandStatus.ErrorParse;
+                                    }
+                                    _CommandCompleted(_CurrentCmd);
+                                    _CurrentCmd = null;
+                                    AllowSend = true;
+                                    break;
+
+                                case cFrame.eFrameCheckStatus.Error_NAK:
+                                    _Connect = true;
+                                    _TimeOutC = 0;
+                                    _LogAdd(eLogType.DataRcv, "RCV: " + BitConverter.ToString(CommInterface.GetRxBuffor()));
+                                    _LogAdd(eLogType.Error, "NAK");
+                                    for (int i = 0; i < rxFrame.NAK_Errors.Count; i++)
+                                    {
+                                        _LogAdd(eLogType.Error, "NAK " + i.ToString() + ". " + rxFrame.NAK_Errors[i].ToString());
+                                    }
+                                    _CurrentCmd.NAKError = rxFrame.NAK_Errors;
+                                    _CurrentCmd.RcvData = null;
+                                    _CurrentCmd.Status = eCommandStatus.ErrorNAK;
+                                    _CommandCompleted(_CurrentCmd);
+                                    _CurrentCmd = null;
+                                    AllowSend = true;
+                                    break;
+
+                                default:
+                                    // The wait grows with each missed reply: the default timeout plus
+                                    // 500 ms for each timeout counted so far, plus the command's own
+                                    // timeout. For example, with a default of 1000, a count of 1 and a
+                                    // command timeout of 200 the wait is 1700 ms.
+                                    int timeOut = CommInterface.DefaultTimeOut + 500 * _TimeOutC;
+                                    if (_CurrentCmd != null) timeOut += _CurrentCmd.TimeOut;
+
+                                    if ((DateTime.Now - dtTimeOut).TotalMilliseconds > timeOut)
+                                    {
+                                        _TimeOutC++;
+                                        // The third timeout in a row drops the current command and
+                                        // marks the link lost. Earlier timeouts only re-enable
+                                        // sending, so the same command is sent again.
+                                        if (_TimeOutC >= 3)
+                                        {
+                                            EndCurrentCmd();
+                                            _Connect = false;
+                                            _TimeOutC = 0;
+                                        }
+                                        else
+                                        {
+                                            _LogAdd(eLogType.Warring, "TimeOut [" + _TimeOutC + "]!, FrameStatus: " + frameStatus.ToString() + ", Frame: " + BitConverter.ToString(CommInterface.GetRxBuffor()));
+                                        }
+                                        AllowSend = true;
+                                    }
+                                    break;
+                            }
+                        }
+
+                        // Transfer speed is recalculated about once a second, and only while the
+                        // interface is connected.
+                        if (dtTime.AddSeconds(1) < DateTime.Now)
+                        {
+                            dtTime = DateTime.Now;
+                            Statistics.Calc();
+                        }
                     }
                 }
                 Thread.Sleep(1);
@@ -303,44 +316,55 @@ namespace TorsaRen
         /// </summary>
         public bool Connect()
         {
-            _ReconnectDelay = DateTime.Now;
-            try
+            lock (WorkLock)
             {
-                if (Static.mainConfig.Connection.ConnectionType == mainConfig.sConnection.eConnectionType.HTTP)
-                    CommInterface = new DralerixCommHTTP();
-                else if (Static.mainConfig.Connection.ConnectionType == mainConfig.sConnection.eConnectionType.RS232)
-                    CommInterface = new DralerixCommRS232();
-                else
-                    throw new Exception("Brak interfejsu: " + Static.mainConfig.Connection.ConnectionType.ToString());
+                _ReconnectDelay = DateTime.Now;
+                _Reconnect = true;
+                try
+                {
+                    // The interface in use is closed before it is replaced.
+                    if (CommInterface != null) CommInterface.Disconnect();
+                    if (Static.mainConfig.Connection.ConnectionType == mainConfig.sConnection.eConnectionType.HTTP)
+                        CommInterface = new DralerixCommHTTP();
+                    else if (Static.mainConfig.Connection.ConnectionType == mainConfig.sConnection.eConnectionType.RS232)
+                        CommInterface = new DralerixCommRS232();
+                    else
+                        throw new Exception("Brak interfejsu: " + Static.mainConfig.Connection.ConnectionType.ToString());
 
-                CommInterface.LoadCFG(Static.mainConfig);
-                CommInterface.Connect();
-                _LogAdd(eLogType.Info, "Połączenie zostało otwarte.");
-                _CommandList.Clear();
-                AllowSend = true;
-                _CurrentCmd = null;
-                _TimeOutC = 0;
-                return true;
-            }
-            catch (Exception ex)
-            {
-                _LogAdd(eLogType.Error, "Nie udało się nawiązać połączenia ze sterownikiem. Błąd: " + ex.ToString());
-                return false;
+                    CommInterface.LoadCFG(Static.mainConfig);
+                    CommInterface.Connect();
+                    _LogAdd(eLogType.Info, "Połączenie zostało otwarte.");
+                    _CommandList.Clear();
+                    AllowSend = true;
+                    _CurrentCmd = null;
+                    _TimeOutC = 0;
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    _LogAdd(eLogType.Error, "Nie udało się nawiązać połączenia ze sterownikiem. Błąd: " + ex.ToString());
+                    return false;
+                }
             }
         }
 
         public void Disconnect()
         {
-            try
+            lock (WorkLock)
             {
-                EndCurrentCmd();
-                if (CommInterface != null) CommInterface.Disconnect();
-                _Connect = false;
-                _LogAdd(eLogType.Info, "Połączenie zostało zamknięte.");
-            }
-            catch (Exception ex)
-            {
-                _LogAdd(eLogType.Error, "Wystąpił błąd podczas zamykania połączenia. " + ex.ToString());
+                // The link stays closed until the next Connect.
+                _Reconnect = false;
+                try
+                {
+                    EndCurrentCmd();
+                    if (CommInterface != null) CommInterface.Disconnect();
+                    _Connect = false;
+                    _LogAdd(eLogType.Info, "Połączenie zostało zamknięte.");
+                }
+                catch (Exception ex)
+                {
+                    _LogAdd(eLogType.Error, "Wystąpił błąd podczas zamykania połączenia. " + ex.ToString());
+                }
             }
         }
 
@@ -462,6 +486,7 @@ namespace TorsaRen
             thWork = false;
             // Waits up to 2 s for the loop to notice thWork, then aborts the thread.
             if (thMain != null && thMain.IsAlive && !thMain.Join(2000)) thMain.Abort();
+            if (CommInterface != null) CommInterface.Disconnect();
         }
 
         #region Statystyki komunikacji

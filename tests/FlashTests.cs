@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using TorsaRen.Command;
 using TorsaRen.Program;
 using Xunit;
 
@@ -52,6 +53,25 @@ namespace TorsaRen.Tests
                 Assert.True(dev.Ui.Pump(() => exited, 20000));
                 Assert.Equal(cFlash.eState.ErrorBreak, last);
                 Assert.False(File.Exists(Path.Combine(dev.Dir, "fw.bin")));
+            }
+        }
+
+        [Fact]
+        public void Flash_EndsCommandAwaitingReply()
+        {
+            using (cStandIn dev = new cStandIn(Serial: true))
+            {
+                Dralerix d = dev.Open(dev.Rs232());
+                dev.Signal("STOP");
+                cCommand waiting = cCommand.GetCmd(eCommandName.CMD_CFG_VERSION);
+                d.Send(waiting);
+                Assert.True(dev.Ui.Pump(() => d.Statistics.FramesSend == 1, 2000));
+                bool exited = false;
+                d.ExitFlashMode += (s, a) => exited = true;
+                d.Flash(new cFlash.cFlashFile(Image(dev, 300)));
+                Assert.Equal(eCommandStatus.ErrorTimeOut, waiting.Status);
+                Assert.True(dev.Ui.Pump(() => exited, 10000));
+                Assert.Equal(1 + 3, d.Statistics.FramesSend); // the version once, then the flash's three tries
             }
         }
     }

@@ -104,6 +104,12 @@ namespace TorsaRen.Tests
                 Assert.Equal(eCommandStatus.ErrorTimeOut, cmd.Status);
                 Assert.InRange((DateTime.Now - start).TotalSeconds, 4.5, 8);
                 Assert.Contains("Reconnect (5 sec)", log);
+
+                Assert.True(dev.Ui.Pump(() => log.Contains("Połączenie zostało otwarte."), 1000));
+                log.Clear();
+                d.Disconnect();
+                dev.Ui.Pump(() => false, 6000);
+                Assert.DoesNotContain("Reconnect (5 sec)", log);
             }
         }
 

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+using ICSharpCode.SharpZipLib.Zip;
 using TorsaRen.Data;
 using TorsaRen.Parametr;
 using Xunit;
@@ -37,7 +41,7 @@ namespace TorsaRen.Tests
                 cParamListHandling plh = Handling(dev);
                 int changed = 0;
                 plh.ParamChanged += (s, a) => changed++;
-                Run(dev, plh, () => plh.ReadAll(false));
+                Run(dev, plh, () => { plh.ReadAll(false); Assert.Equal(0, plh.PercentageOfCompletion); });
                 Assert.Equal(cParamList.GetParamZestaw(new Version("0.0.2.10"), false), plh.ParamList.Select(p => p.ReadCid.Cmd3).OrderBy(b => b));
                 Assert.Equal(100, plh.PercentageOfCompletion);
                 Assert.True(changed > plh.ParamList.Count);
@@ -92,7 +96,30 @@ namespace TorsaRen.Tests
 
                 File.WriteAllText(file, "to nie jest zip");
                 Assert.Null(plh.GetInfoFromFile(file));
+
+                // Classes that are not the library's are not built from a file, nor taken as a setting's type.
+                using (ZipOutputStream zip = new ZipOutputStream(File.Create(file)) { Password = "123" })
+                {
+                    zip.PutNextEntry(new ZipEntry("info"));
+                    new BinaryFormatter().Serialize(zip, new cObcy());
+                }
+                Assert.Null(plh.GetInfoFromFile(file));
+                plh.ParamList[0].Data = new cObcy();
+                plh.ParamList[1].DataType = typeof(StringBuilder);
+                plh.SaveToFile(file);
+                plh.LoadFromFile(file);
+                Assert.Equal(saved.Skip(2), plh.ParamList.Select(p => p.Data.ToString()));
+                Assert.False(cObcy.Created);
             }
+        }
+
+        [Serializable]
+        public class cObcy : data_P_string
+        {
+            public static bool Created;
+
+            [OnDeserialized]
+            void Done(StreamingContext Context) { Created = true; }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Linq;
+using System.Text;
 
 namespace TorsaRen.Helpers
 {
@@ -16,8 +17,7 @@ namespace TorsaRen.Helpers
             writer.Serialize(outStream, this);
             string outdata = "";
             byte[] stringToByte = outStream.ToArray();
-            for (int i = 0; i < stringToByte.Length; i++)
-            { outdata += (char)stringToByte[i]; }
+            outdata = Encoding.UTF8.GetString(stringToByte);
             return outdata;
         }
 
@@ -32,9 +32,7 @@ namespace TorsaRen.Helpers
 
         public static T LoadFromXML(string xml)
         {
-            byte[] buff = new byte[xml.Length];
-            for (int i = 0; i < buff.Length; i++)
-            { buff[i] = (byte)xml[i]; }
+            byte[] buff = Encoding.UTF8.GetBytes(xml);
             MemoryStream inStream = new MemoryStream(buff);
             System.Xml.Serialization.XmlSerializer reader = new System.Xml.Serialization.XmlSerializer(typeof(T));
             System.Xml.XmlTextReader inXML = new System.Xml.XmlTextReader(inStream);

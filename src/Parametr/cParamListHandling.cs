@@ -2,6 +2,7 @@ using System.Threading;
 using System.Runtime.CompilerServices;
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Web;
 using System.Xml.Serialization;
@@ -156,6 +157,8 @@ namespace TorsaRen.Parametr
         {
             get
             {
+                // ReadAll empties the list until the controller's version arrives.
+                if (ParamList == null) return 0;
                 switch (this.Mode)
                 {
                     case eMode.Read:
@@ -173,9 +176,11 @@ namespace TorsaRen.Parametr
         {
             cParamList.sInfo? ret = null;
             BinaryFormatter bin = new BinaryFormatter();
+            bin.Binder = new cParamFileBinder();
+            ZipInputStream _inputStream = null;
             try
             {
-                var _inputStream = new ZipInputStream(File.OpenRead(file));
+                _inputStream = new ZipInputStream(File.OpenRead(file));
                 _inputStream.Password = zipPassword;
                 ZipEntry i;
                 while ((i = _inputStream.GetNextEntry()) != null)
@@ -201,6 +206,10 @@ namespace TorsaRen.Parametr
             catch
             {
             }
+            finally
+            {
+                if (_inputStream != null) _inputStream.Dispose();
+            }
             return ret;
         }
 
@@ -209,9 +218,11 @@ namespace TorsaRen.Parametr
             ParamList = new cParamList(new byte[0]);
             ParamList.Clear();
             BinaryFormatter bin = new BinaryFormatter();
+            bin.Binder = new cParamFileBinder();
+            ZipInputStream _inputStream = null;
             try
             {
-                var _inputStream = new ZipInputStream(stream);
+                _inputStream = new ZipInputStream(stream);
                 _inputStream.Password = zipPassword;
                 ZipEntry i; 
                 while ((i = _inputStream.GetNextEntry()) != null)
@@ -234,6 +245,7 @@ namespace TorsaRen.Parametr
                         try
                         {
                             cParametr prm = (cParametr)bin.Deserialize(_memStream);
+                            if (!typeof(TorsaRen.Data.IBaseData).IsAssignableFrom(prm.DataType)) throw new SerializationException("Nieznany typ ustawienia: " + prm.DataType);
                             ParamList.Add(prm);
                         }
                         catch
@@ -252,6 +264,10 @@ namespace TorsaRen.Parametr
             {
                 ParamList = null;
             }
+            finally
+            {
+                if (_inputStream != null) _inputStream.Dispose();
+            }
         }
 
         public void LoadFromFile(string file)
@@ -262,25 +278,46 @@ namespace TorsaRen.Parametr
         public void SaveToFile(string file)
         {
             var outputStream = new ZipOutputStream(File.Create(file));
-            outputStream.Password = zipPassword;
-
-            outputStream.PutNextEntry(new ZipEntry("info"));
-            MemoryStream buff = new MemoryStream();
-            BinaryFormatter bin = new BinaryFormatter();
-            bin.Serialize(buff, ParamList.Info);
-            var b2 = buff.ToArray();
-            outputStream.Write(b2, 0, b2.Length);
-
-            for (int i = 0; i < ParamList.Count; i++)
+            try
             {
-                outputStream.PutNextEntry(new ZipEntry("param_"+i.ToString()+".param"));
-                buff = new MemoryStream();
-                bin.Serialize(buff, ParamList[i]);
-                b2 = buff.ToArray();
+                outputStream.Password = zipPassword;
+
+                outputStream.PutNextEntry(new ZipEntry("info"));
+                MemoryStream buff = new MemoryStream();
+                BinaryFormatter bin = new BinaryFormatter();
+                bin.Serialize(buff, ParamList.Info);
+                var b2 = buff.ToArray();
                 outputStream.Write(b2, 0, b2.Length);
+
+                for (int i = 0; i < ParamList.Count; i++)
+                {
+                    outputStream.PutNextEntry(new ZipEntry("param_"+i.ToString()+".param"));
+                    buff = new MemoryStream();
+                    bin.Serialize(buff, ParamList[i]);
+                    b2 = buff.ToArray();
+                    outputStream.Write(b2, 0, b2.Length);
+                }
+                outputStream.Finish();
+                outputStream.Close();
             }
-            outputStream.Finish();
-            outputStream.Close();
+            finally
+            {
+                outputStream.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// A settings file is read with BinaryFormatter, which may build only this library's types, Version
+        /// and the holder that stands for a Type; any other class named in the file stops the read.
+        /// </summary>
+        class cParamFileBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type t = typeof(cParametr).Assembly.GetType(typeName) ?? typeof(Version).Assembly.GetType(typeName);
+                if (t != null && (t.Assembly == typeof(cParametr).Assembly || t == typeof(Version) || t.FullName == "System.UnitySerializationHolder")) return t;
+                throw new SerializationException("Niedozwolony typ w pliku: " + typeName);
+            }
         }
 
         protected void PostCallback<A>(GenericEventHandler<A> handler, A args)
