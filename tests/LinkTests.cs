@@ -24,7 +24,12 @@ namespace TorsaRen.Tests
             Assert.Equal(1, connected);
             Assert.Equal(1, d.Statistics.FramesSend);
             Assert.Equal(1, d.Statistics.FramesRcv);
-            Assert.True(dev.Ui.Pump(() => d.Statistics.TxSpeed > 0 && d.Statistics.RxSpeed > 0, 1500), "no transfer speed");
+            // Calc runs once a second over a 1 s window, so bytes sent just after a pass may drop out before
+            // the next one, and the sent and the received bytes may show in different passes.
+            dev.Ui.Pump(() => false, 500);
+            dev.SendAndWait(cCommand.GetCmd(eCommandName.CMD_CFG_VERSION));
+            bool tx = false, rx = false;
+            Assert.True(dev.Ui.Pump(() => (tx |= d.Statistics.TxSpeed > 0) & (rx |= d.Statistics.RxSpeed > 0), 1500), "no transfer speed");
         }
 
         [Fact]
