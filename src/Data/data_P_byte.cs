@@ -39,9 +39,7 @@ namespace TorsaRen.Data
         /// </summary>
         public byte[] ToData() // zapisuje dane
         {
-            List<byte> d = new List<byte>() { this.Value };
-
-            return d.ToArray();
+            return new byte[] { this.Value };
         }
 
         public override string ToString() // zamienia na łańcuch

@@ -72,7 +72,7 @@ namespace TorsaRen.Data
 
         public byte[] ToData()
         {
-            return new List<byte> { BitConverter.GetBytes(Value)[0], BitConverter.GetBytes(Value)[1] }.ToArray();
+            return BitConverter.GetBytes(Value);
         }
 
         public override string ToString()

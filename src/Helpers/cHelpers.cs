@@ -11,10 +11,8 @@ namespace TorsaRen.Helpers
         {
             try
             {
-                byte[] encData_byte = new byte[data.Length];
-                encData_byte = System.Text.Encoding.UTF8.GetBytes(data);
-                string encodedData = Convert.ToBase64String(encData_byte);
-                return encodedData;
+                byte[] encData_byte = System.Text.Encoding.UTF8.GetBytes(data);
+                return Convert.ToBase64String(encData_byte);
             }
             catch (Exception e)
             {

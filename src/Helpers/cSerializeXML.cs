@@ -15,10 +15,7 @@ namespace TorsaRen.Helpers
             MemoryStream outStream = new MemoryStream();
             System.Xml.Serialization.XmlSerializer writer = new System.Xml.Serialization.XmlSerializer(typeof(T));
             writer.Serialize(outStream, this);
-            string outdata = "";
-            byte[] stringToByte = outStream.ToArray();
-            outdata = Encoding.UTF8.GetString(stringToByte);
-            return outdata;
+            return Encoding.UTF8.GetString(outStream.ToArray());
         }
 
         public MemoryStream GetXMLStream()
