@@ -98,12 +98,12 @@ namespace TorsaRen
             {
                 case eStatus.ST_TRYB_AUTO:
                     if (b == null) return "Tryb ręczny/automatyczny";
-                    else if ((bool)b == true) return "Tryb automatyczny";
+                    else if (b == true) return "Tryb automatyczny";
                     else return "Tryb ręczny";
 
                 case eStatus.ST_POWER_ON:
                     if (b == null) return "Załączenie/Wyłączenie sterownika";
-                    else if ((bool)b == true) return "Załączenie sterownika";
+                    else if (b == true) return "Załączenie sterownika";
                     else return "Wyłączenie sterownika";
 
                 default: return null;

@@ -162,9 +162,9 @@ namespace TorsaRen.Parametr
                 switch (this.Mode)
                 {
                     case eMode.Read:
-                        return ((double)(ParamList.CountByStatus(eParamStatus.Error) + ParamList.CountByStatus(eParamStatus.Loaded)) / (double)ParamList.Count) * 100d;
+                        return ((double)(ParamList.CountByStatus(eParamStatus.Error) + ParamList.CountByStatus(eParamStatus.Loaded)) / ParamList.Count) * 100d;
                      case eMode.Write:
-                        return ((double)(ParamList.CountByStatus(eParamStatus.Error) + ParamList.CountByStatus(eParamStatus.Saved)) / (double)ParamList.Count) * 100d;
+                        return ((double)(ParamList.CountByStatus(eParamStatus.Error) + ParamList.CountByStatus(eParamStatus.Saved)) / ParamList.Count) * 100d;
                     default:
                         return 0;
                 }
