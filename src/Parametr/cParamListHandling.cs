@@ -77,9 +77,7 @@ namespace TorsaRen.Parametr
                             if (Check(CidList, ParamList[i].WriteCid.Cmd3))
                             {
                                 ParamList[i].Status = eParamStatus.ToSave;
-                                var cmd = ParamList[i].WriteCMD();
-                                cmd.ID = IDT;
-                                dralerix.SendNow(cmd, IDT);
+                                dralerix.SendNow(ParamList[i].WriteCMD(), IDT);
                             }
                             else
                             {
@@ -182,8 +180,8 @@ namespace TorsaRen.Parametr
             {
                 _inputStream = new ZipInputStream(File.OpenRead(file));
                 _inputStream.Password = zipPassword;
-                ZipEntry i;
-                while ((i = _inputStream.GetNextEntry()) != null)
+                ZipEntry entry;
+                while ((entry = _inputStream.GetNextEntry()) != null)
                 {
                     MemoryStream _memStream = new MemoryStream();
                     Byte[] _data = new Byte[2048];
@@ -194,14 +192,12 @@ namespace TorsaRen.Parametr
                         size = _inputStream.Read(_data, 0, _data.Length);
                     }
                     _memStream.Position = 0;
-                    if (Path.GetFileName(i.Name) == "info")
+                    if (Path.GetFileName(entry.Name) == "info")
                     {
                         ret = (cParamList.sInfo)bin.Deserialize(_memStream);
                         break;
                     }
                 }
-                _inputStream.Close();
-                _inputStream.Dispose();
             }
             catch
             {
@@ -224,8 +220,8 @@ namespace TorsaRen.Parametr
             {
                 _inputStream = new ZipInputStream(stream);
                 _inputStream.Password = zipPassword;
-                ZipEntry i; 
-                while ((i = _inputStream.GetNextEntry()) != null)
+                ZipEntry entry; 
+                while ((entry = _inputStream.GetNextEntry()) != null)
                 {
                     MemoryStream _memStream = new MemoryStream();
                     Byte[] _data = new Byte[2048];
@@ -236,7 +232,7 @@ namespace TorsaRen.Parametr
                         size = _inputStream.Read(_data, 0, _data.Length);
                     }
                     _memStream.Position = 0;
-                    if (Path.GetFileName(i.Name) == "info")
+                    if (Path.GetFileName(entry.Name) == "info")
                     {
                         ParamList.Info = (cParamList.sInfo)bin.Deserialize(_memStream);
                     }
@@ -253,8 +249,6 @@ namespace TorsaRen.Parametr
                         }
                     }
                 }
-                _inputStream.Close();
-                _inputStream.Dispose();
                 if (ParamList.Info.Wersja == null)
                 {
                     ParamList.Info.Wersja = new Version("0.0.0.0");
@@ -298,7 +292,6 @@ namespace TorsaRen.Parametr
                     outputStream.Write(b2, 0, b2.Length);
                 }
                 outputStream.Finish();
-                outputStream.Close();
             }
             finally
             {
