@@ -25,7 +25,7 @@ namespace TorsaRen
         private volatile bool thWork = true;
         private volatile bool AllowSend = true;
         private DateTime dtTimeOut = DateTime.MinValue;
-        private DateTime dtTime = DateTime.Now;
+        private DateTime dtSpeedCalc = DateTime.Now;
         private int _TimeOutC = 1;
         private bool __Connect;
         private Version _DeviceVersion;
@@ -87,7 +87,7 @@ namespace TorsaRen
 
         public Version DeviceVersion { get { return _DeviceVersion; } }
 
-        public bool FlashPosible { get { return CommInterface.IsFlashing; } }
+        public bool FlashPosible { get { return CommInterface.CanFlash; } }
 
         #region Programowanie sterownika
         /// <summary>
@@ -281,9 +281,9 @@ namespace TorsaRen
 
                         // Transfer speed is recalculated about once a second, and only while the
                         // interface is connected.
-                        if (dtTime.AddSeconds(1) < DateTime.Now)
+                        if (dtSpeedCalc.AddSeconds(1) < DateTime.Now)
                         {
-                            dtTime = DateTime.Now;
+                            dtSpeedCalc = DateTime.Now;
                             Statistics.Calc();
                         }
                     }

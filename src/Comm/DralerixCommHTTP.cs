@@ -32,7 +32,7 @@ namespace TorsaRen.Comm
 
         public override int DefaultTimeOut { get { return 2000; } }
 
-        public override bool IsFlashing { get { return false; } }
+        public override bool CanFlash { get { return false; } }
 
         public override string Information
         {

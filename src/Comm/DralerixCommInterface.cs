@@ -20,7 +20,7 @@ namespace TorsaRen.Comm
         public abstract void Disconnect();
         public abstract bool IsConnected { get; }
         public abstract int DefaultTimeOut { get; } // ms
-        public abstract bool IsFlashing { get; }
+        public abstract bool CanFlash { get; }
         public abstract string Information { get; }
         protected abstract void SendData(byte[] Data);
 

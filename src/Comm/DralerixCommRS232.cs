@@ -24,7 +24,7 @@ namespace TorsaRen.Comm
 
         public override int DefaultTimeOut { get { return 1000; } }
 
-        public override bool IsFlashing { get { return true; } }
+        public override bool CanFlash { get { return true; } }
 
         public override string Information
         {
