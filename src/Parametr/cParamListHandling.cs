@@ -241,8 +241,8 @@ namespace TorsaRen.Parametr
                         try
                         {
                             cParametr prm = (cParametr)bin.Deserialize(_memStream);
-                            if (!typeof(TorsaRen.Data.IBaseData).IsAssignableFrom(prm.DataType)) throw new SerializationException("Nieznany typ ustawienia: " + prm.DataType);
-                            ParamList.Add(prm);
+                            // cCommand later creates a DataType as an IBaseData, so a setting of any other type is skipped.
+                            if (typeof(TorsaRen.Data.IBaseData).IsAssignableFrom(prm.DataType)) ParamList.Add(prm);
                         }
                         catch
                         {
